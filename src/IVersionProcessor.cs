@@ -1,0 +1,7 @@
+internal interface IVersionProcessor
+{
+    /// <summary>
+    /// Implementations write their output through the given writer.
+    /// </summary>
+    void Process(IndentedWriter writer);
+}

@@ -1,0 +1,3 @@
+public partial class LauncherApp : System.Windows.Application
+{
+}
