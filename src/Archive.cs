@@ -254,6 +254,65 @@ internal sealed partial class Archive : IDisposable
     }
 
     /// <summary>
+    /// Writes a package at path that holds the files in the given order. An entry is named by the
+    /// file's path relative to dir, or by the bare file name when dir is null. The table is written
+    /// with empty offsets first to reserve its room, then again once the data is in place.
+    /// </summary>
+    internal static void Unpack(string path, string dir, string[] files)
+    {
+        string[] names = new string[files.Length];
+        long[] offsets = new long[files.Length];
+        long[] sizes = new long[files.Length];
+        for (int i = 0; i < files.Length; i++)
+        {
+            names[i] = dir == null
+                ? GetFileNameOnly(files[i])
+                : TrimChars(Substring(files[i], GetStringLength(dir)), new char[] { '\\', '/' });
+        }
+        FileStream stream = OpenFileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+        BinaryWriter writer = CreateWriter(stream);
+        try
+        {
+            SetStreamLength(stream, 0L);
+            WriteUInt32(writer, Signature);
+            WriteInt32(writer, Version);
+            WriteInt32(writer, files.Length);
+            long tablePosition = GetStreamPosition(stream);
+            WriteTable(writer, names, offsets, sizes);
+            for (int i = 0; i < files.Length; i++)
+            {
+                offsets[i] = GetStreamPosition(stream);
+                FileStream source = OpenFileStream(files[i], FileMode.Open, FileAccess.Read);
+                try
+                {
+                    source.CopyTo(stream);
+                    sizes[i] = GetStreamLength(source);
+                }
+                finally
+                {
+                    DisposeStream(source);
+                }
+            }
+            SetStreamPosition(stream, tablePosition);
+            WriteTable(writer, names, offsets, sizes);
+        }
+        finally
+        {
+            DisposeReader(writer);
+        }
+    }
+
+    private static void WriteTable(BinaryWriter writer, string[] names, long[] offsets, long[] sizes)
+    {
+        for (int i = 0; i < names.Length; i++)
+        {
+            writer.WritePackString(names[i]);
+            WriteInt64(writer, offsets[i]);
+            WriteInt64(writer, sizes[i]);
+        }
+    }
+
+    /// <summary>
     /// Closes the stream only for path-opened archives. For MemoryStream-opened ones the caller
     /// keeps ownership. Entries cannot read data after this.
     /// </summary>

@@ -46,7 +46,7 @@ internal sealed class ConfigDocument
 		IndentedWriter writer = new IndentedWriter();
 		// Serializes the whole tree into the writer before the file is opened, so a serialization
 		// failure leaves the file untouched.
-		node._0vRgWDozXCFFieixE7glik(writer);
+		node.Write(writer);
 		string content = ConfigDocument.TrimText(ConfigDocument.ToText(writer));
 		using (FileStream stream = ConfigDocument.OpenWriteStream(path, FileMode.OpenOrCreate,
 			       FileAccess.Write))

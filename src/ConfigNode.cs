@@ -47,18 +47,23 @@ internal class ConfigNode : IVersionProcessor
 		}
 	}
 
-	public void _0vRgWDozXCFFieixE7glik(IndentedWriter writer)
+	public void Write(IndentedWriter writer)
 	{
-		writer._0vRgWDozXCFFieixE7glik(ConfigNode.JoinThree(Module
+		writer.Write(ConfigNode.JoinThree(Module
 			.dr<string>(2657220633u),
 			this.key,
 			Module.dq<string>(648408386u)));
-		writer._0vRgWDozXCFFieixE7glik(Module
+		writer.Write(Module
 			.ds<string>(1885664059u));
 
 		// Content writes itself after the key line, and recurses for object content.
-		this.content._0vRgWDozXCFFieixE7glik(writer);
+		this.content.Write(writer);
 		writer.WriteLine();
+	}
+
+	void IVersionProcessor.Process(IndentedWriter writer)
+	{
+		this.Write(writer);
 	}
 
 	internal static string ObjectToString(object value)

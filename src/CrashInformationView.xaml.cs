@@ -381,7 +381,7 @@ public sealed class ReportViewModel : DialogWindowBase
             {
             }
         }
-        LauncherApp._nWQmtWqmdbWUsB3bYHAIHEOjESe("", false, 2u, null);
+        LauncherApp.Restart("", false, 2u, null);
     }
 
     private void GenerateDetailedReport()
@@ -737,7 +737,7 @@ public sealed class ReportViewModel : DialogWindowBase
         }
         catch
         {
-            DialogHelper.ShowMessage(Module.dq<string>(2666447109u), Module.dn<string>(2389536158u), MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
+            DialogHelper.ShowConfirmation(Module.dq<string>(2666447109u), Module.dn<string>(2389536158u), MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
             return;
         }
         finally
@@ -842,7 +842,7 @@ public sealed class ReportViewModel : DialogWindowBase
             }
         }
 
-        DialogHelper.ShowMessage(Module.ds<string>(1015485957u) + Environment.NewLine + Module.dn<string>(1109964117u), Module.dp<string>(2995867697u), MessageBoxButton.OK, MessageBoxImage.Asterisk, 3, false);
+        DialogHelper.ShowConfirmation(Module.ds<string>(1015485957u) + Environment.NewLine + Module.dn<string>(1109964117u), Module.dp<string>(2995867697u), MessageBoxButton.OK, MessageBoxImage.Asterisk, 3, false);
         Process.Start(Module.dq<string>(3617388026u), Module.dq<string>(536452334u) + outputPath);
     }
 
@@ -867,6 +867,23 @@ public sealed class ReportViewModel : DialogWindowBase
     private sealed partial class PluginEntry
     {
         public string pluginPath;
+
+        /// <summary>
+        /// A file that carries the launcher's plugin attribute is a plugin; a file that is no .NET
+        /// module is not.
+        /// </summary>
+        internal bool IsPluginFile()
+        {
+            try
+            {
+                string name, version, license, upObject;
+                return LauncherApp.ReadCustomAttributeValues(pluginPath, out name, out version, out license, out upObject);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
 
         internal static Type GetTypeFromHandle(RuntimeTypeHandle handle)
         {

@@ -100,7 +100,7 @@ public partial class DependencyCheckViewModel : DialogWindowBase
         dependencyCheckers = new ObservableCollection<FileVerificationViewModel>();
         exitCommand = new RelayCommand(delegate
         {
-            LauncherApp.Exit();
+            LauncherApp.ExitLauncher();
         });
         ignoreCommand = new RelayCommand(OnIgnore);
         AddChecker(Module.dn<string>(3258453355u), Module.dp<string>(2427801689u), Module.dq<string>(3816720281u), () => CheckDotNetRelease());
@@ -249,7 +249,7 @@ public partial class DependencyCheckViewModel : DialogWindowBase
                 {
                     // Any exception from a check counts as a failure instead of ending the loop
                     // and the thread.
-                    passed = checker.Verify();
+                    passed = checker.GetIsUpdatingClient();
                 }
                 catch (Exception ex)
                 {
@@ -315,12 +315,12 @@ public partial class DependencyCheckViewModel : DialogWindowBase
 
     private static bool CheckDisplayScale10()
     {
-        return LauncherApp.IsScaleSupported(10f);
+        return LauncherApp.IsVisualCppRuntimeInstalled(10f);
     }
 
     private static bool CheckDisplayScale14()
     {
-        return LauncherApp.IsScaleSupported(14f);
+        return LauncherApp.IsVisualCppRuntimeInstalled(14f);
     }
 
     private static bool CheckSystemFeature()

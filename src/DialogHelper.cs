@@ -83,8 +83,8 @@ public sealed class DialogHelper : DialogWindowBase
         {
             announcementText = value;
             // HasAnnouncement is derived from this value and raises no notification of its own.
-            OnPropertyChanged(Module.dr<string>(888815623u));
-            OnPropertyChanged(Module.ds<string>(3536555602u));
+            RaisePropertyChanged(Module.dr<string>(888815623u));
+            RaisePropertyChanged(Module.ds<string>(3536555602u));
         }
     }
 
@@ -107,7 +107,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             title = value;
-            OnPropertyChanged(Module.dn<string>(29294862u));
+            RaisePropertyChanged(Module.dn<string>(29294862u));
         }
     }
 
@@ -121,7 +121,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             text = value;
-            OnPropertyChanged(Module.dq<string>(3517136664u));
+            RaisePropertyChanged(Module.dq<string>(3517136664u));
         }
     }
 
@@ -135,7 +135,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             timeoutText = value;
-            OnPropertyChanged(Module.ds<string>(74188481u));
+            RaisePropertyChanged(Module.ds<string>(74188481u));
         }
     }
 
@@ -150,8 +150,8 @@ public sealed class DialogHelper : DialogWindowBase
         {
             buttonsEnabled = value;
             // AreButtonsDisabled is derived from this value and raises no notification of its own.
-            OnPropertyChanged(Module.dp<string>(1348643372u));
-            OnPropertyChanged(Module.ds<string>(745254861u));
+            RaisePropertyChanged(Module.dp<string>(1348643372u));
+            RaisePropertyChanged(Module.ds<string>(745254861u));
         }
     }
 
@@ -173,7 +173,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             okClicked = value;
-            OnPropertyChanged(Module.dp<string>(1338594102u));
+            RaisePropertyChanged(Module.dp<string>(1338594102u));
         }
     }
 
@@ -187,7 +187,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             showOkButton = value;
-            OnPropertyChanged(Module.dn<string>(756190490u));
+            RaisePropertyChanged(Module.dn<string>(756190490u));
         }
     }
 
@@ -201,7 +201,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             showCancelButton = value;
-            OnPropertyChanged(Module.ds<string>(208354269u));
+            RaisePropertyChanged(Module.ds<string>(208354269u));
         }
     }
 
@@ -215,7 +215,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             okButtonText = value;
-            OnPropertyChanged(Module.dn<string>(1612258415u));
+            RaisePropertyChanged(Module.dn<string>(1612258415u));
         }
     }
 
@@ -229,7 +229,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             cancelButtonText = value;
-            OnPropertyChanged(Module.ds<string>(3328896040u));
+            RaisePropertyChanged(Module.ds<string>(3328896040u));
         }
     }
 
@@ -292,7 +292,7 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             isCritical = value;
-            OnPropertyChanged(Module.dq<string>(3608850028u));
+            RaisePropertyChanged(Module.dq<string>(3608850028u));
         }
     }
 
@@ -306,8 +306,8 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             customButton1Text = value;
-            OnPropertyChanged(Module.ds<string>(3362437487u));
-            OnPropertyChanged(Module.dn<string>(4180462190u));
+            RaisePropertyChanged(Module.ds<string>(3362437487u));
+            RaisePropertyChanged(Module.dn<string>(4180462190u));
         }
     }
 
@@ -321,8 +321,8 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             customButton2Text = value;
-            OnPropertyChanged(Module.dn<string>(2558569108u));
-            OnPropertyChanged(Module.dr<string>(3301164281u));
+            RaisePropertyChanged(Module.dn<string>(2558569108u));
+            RaisePropertyChanged(Module.dr<string>(3301164281u));
         }
     }
 
@@ -336,8 +336,8 @@ public sealed class DialogHelper : DialogWindowBase
         set
         {
             customButton3Text = value;
-            OnPropertyChanged(Module.dr<string>(3030222925u));
-            OnPropertyChanged(Module.ds<string>(409602951u));
+            RaisePropertyChanged(Module.dr<string>(3030222925u));
+            RaisePropertyChanged(Module.ds<string>(409602951u));
         }
     }
 
@@ -378,7 +378,7 @@ public sealed class DialogHelper : DialogWindowBase
         private set
         {
             okCommand = value;
-            OnPropertyChanged(Module.dp<string>(75768132u));
+            RaisePropertyChanged(Module.dp<string>(75768132u));
         }
     }
 
@@ -392,7 +392,7 @@ public sealed class DialogHelper : DialogWindowBase
         private set
         {
             cancelCommand = value;
-            OnPropertyChanged(Module.dp<string>(871104301u));
+            RaisePropertyChanged(Module.dp<string>(871104301u));
         }
     }
 
@@ -419,7 +419,7 @@ public sealed class DialogHelper : DialogWindowBase
         private set
         {
             customButtonCommand = value;
-            OnPropertyChanged(Module.ds<string>(4100586761u));
+            RaisePropertyChanged(Module.ds<string>(4100586761u));
         }
     }
 
@@ -613,7 +613,7 @@ public sealed class DialogHelper : DialogWindowBase
     /// </summary>
     private void LoadAnnouncement()
     {
-        AnnouncementText = LauncherApp.GetAnnouncementText(false);
+        AnnouncementText = LauncherApp.GetLatestVersion(false);
     }
 
     internal static Thread CreateThread(ThreadStart start)

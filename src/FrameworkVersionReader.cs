@@ -25,7 +25,7 @@ internal static class FrameworkVersionReader
 			builder.AppendLine(Module.dq<string>(14952836u));
 		}
 
-		if (!LauncherApp.IsRequiredRuntimeInstalled())
+		if (!LauncherApp.HasSystemFeature())
 		{
 			builder.AppendLine(Module.dn<string>(1975007886u));
 		}

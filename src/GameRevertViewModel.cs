@@ -157,7 +157,7 @@ public sealed class GameRevertViewModel : ObservableBase
     #region UI interaction
     private void DeleteExecute(object obj)
     {
-        if (DialogHelper.ShowMessage("Are you sure you want to delete ALL files?", "Delete all files", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, 0, false))
+        if (DialogHelper.ShowConfirmation("Are you sure you want to delete ALL files?", "Delete all files", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, 0, false))
         {
             ProgressDialog.RunWithProgress("Deleting files", string.Empty, InstallSelectedVersion);
         }
@@ -194,7 +194,7 @@ public sealed class GameRevertViewModel : ObservableBase
         catch (Exception ex)
         {
             Status = "Failed to revert as error occured : " + ex.Message;
-            DialogHelper.ShowMessage("An error occured while trying to revert due to error : " + ex.GetType().FullName + Environment.NewLine + ex.Message, "Failed to revert", MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
+            DialogHelper.ShowConfirmation("An error occured while trying to revert due to error : " + ex.GetType().FullName + Environment.NewLine + ex.Message, "Failed to revert", MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
         }
         Application.Current.Dispatcher.Invoke(new Action(InvokeRevertCompleted));
     }
@@ -213,7 +213,7 @@ public sealed class GameRevertViewModel : ObservableBase
     {
         if (LauncherApp.ConfiguredVersion.Build > 0
             && !Updater.ContainsVersionPair(LauncherApp.ConfiguredVersion, LauncherApp.ConfiguredLauncherVersion)
-            && DialogHelper.ShowMessage("Maintenance Tool requires to update as it is out of date" + Environment.NewLine + Environment.NewLine + "Do you want to update to correct version?", "Maintenance Tool Update", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, 0, false))
+            && DialogHelper.ShowConfirmation("Maintenance Tool requires to update as it is out of date" + Environment.NewLine + Environment.NewLine + "Do you want to update to correct version?", "Maintenance Tool Update", MessageBoxButton.YesNo, MessageBoxImage.Exclamation, 0, false))
         {
             LauncherApp.CheckVersionInfo(true, true);
         }

@@ -57,7 +57,7 @@ public partial class VersionCheckWindow : UserControl, INotifyPropertyChanged
 
             // A true result gives the unsupported message; false gives the legacy label with the
             // version that CheckVersion reported.
-            if (LauncherApp.CheckVersion(out version))
+            if (LauncherApp.CheckExecutable(out version))
             {
                 result = "UNSUPPORTED GAME VERSION";
                 result += System.Environment.NewLine + "Incompatible with the installed version";

@@ -47,6 +47,11 @@ internal class JsonValue : IVersionProcessor
 		writer.Write(Join3(Module.ds<string>(2619776853u), Normalize(), Module.dq<string>(648408386u)));
 	}
 
+	void IVersionProcessor.Process(IndentedWriter writer)
+	{
+		Write(writer);
+	}
+
 	internal static System.Type TypeOf(System.RuntimeTypeHandle handle)
 	{
 		return System.Type.GetTypeFromHandle(handle);

@@ -15,7 +15,7 @@ public partial class LauncherApp : Application
         if (!File.Exists(pendingFile))
             return;
 
-        WriteLog(Module.dq<string>(4075610131u));
+        Log(Module.dq<string>(4075610131u));
 
         string updateFolder = NormalizePath(Path.Combine(Directory.GetCurrentDirectory(), Module.ds<string>(3058664944u)));
         if (Directory.Exists(updateFolder))
@@ -45,7 +45,7 @@ public partial class LauncherApp : Application
                 process.StartInfo.UseShellExecute = true;
                 process.StartInfo.WorkingDirectory = Directory.GetCurrentDirectory();
                 process.Start();
-                ShutdownLauncher("", false, 1u, null);
+                Restart("", false, 1u, null);
                 return;
             }
 
@@ -63,7 +63,7 @@ public partial class LauncherApp : Application
         }
 
         File.Delete(pendingFile);
-        DialogHelper.ShowMessage(
+        DialogHelper.ShowConfirmation(
             string.Concat(Module.dr<string>(377909405u), Config.Name, Module.dp<string>(3018090663u), AssemblyVersionText),
             Module.ds<string>(3253740186u), MessageBoxButton.OK, MessageBoxImage.Asterisk, 0, false);
     }
@@ -83,7 +83,7 @@ public partial class LauncherApp : Application
         }
 
         int installed = state.IsInstalled ? 1 : 0;
-        WriteLog(Module.dq<string>(253599998u) + installed.ToString());
+        Log(Module.dq<string>(253599998u) + installed.ToString());
     }
 
     private static void CheckForUpdates(bool forceReinstall)
@@ -101,7 +101,7 @@ public partial class LauncherApp : Application
 
         if (forceReinstall)
         {
-            if (DialogHelper.ShowMessage(Module.dn<string>(1084963916u), Module.ds<string>(2884309389u),
+            if (DialogHelper.ShowConfirmation(Module.dn<string>(1084963916u), Module.ds<string>(2884309389u),
                     MessageBoxButton.OKCancel, MessageBoxImage.Asterisk, 0, false))
             {
                 session.LocalVersion = null;
@@ -113,7 +113,7 @@ public partial class LauncherApp : Application
         if (IsVersionAtLeast(session.LocalVersion, session.RemoteVersion))
             return;
 
-        if (DialogHelper.ShowMessage(
+        if (DialogHelper.ShowCustomMessage(
                 string.Format(Module.dr<string>(4083305850u), session.LocalVersion, session.RemoteVersion),
                 Module.dn<string>(1850789073u), Module.ds<string>(2683060707u), Module.ds<string>(3354127087u), (string)null,
                 MessageBoxImage.Asterisk, 0, false) != 1)
@@ -133,7 +133,7 @@ public partial class LauncherApp : Application
             string savedMachineHash = RagePluginHookLauncher.MachineSignature.GetMachineSignatureHash();
             if (SendLicenseRequest(savedUserName, savedPasswordHash, string.Empty, savedMachineHash))
                 return true;
-            DialogHelper.ShowMessage(Module.ds<string>(1105900378u), Module.dp<string>(2575656396u),
+            DialogHelper.ShowConfirmation(Module.ds<string>(1105900378u), Module.dp<string>(2575656396u),
                 MessageBoxButton.OK, MessageBoxImage.Hand, 2, false);
         }
 
@@ -151,7 +151,7 @@ public partial class LauncherApp : Application
 
         if (string.IsNullOrWhiteSpace(userName) || string.IsNullOrWhiteSpace(password))
         {
-            DialogHelper.ShowMessage(Module.ds<string>(1810508205u), Module.dr<string>(3821174857u),
+            DialogHelper.ShowConfirmation(Module.ds<string>(1810508205u), Module.dr<string>(3821174857u),
                 MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
             return TryLoginOrChangePassword();
         }
@@ -160,7 +160,7 @@ public partial class LauncherApp : Application
         {
             if (!string.Equals(newPassword, newPasswordRepeat))
             {
-                DialogHelper.ShowMessage(Module.dq<string>(2155481832u), Module.dp<string>(2575656396u),
+                DialogHelper.ShowConfirmation(Module.dq<string>(2155481832u), Module.dp<string>(2575656396u),
                     MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
                 return false;
             }
@@ -226,7 +226,7 @@ public partial class LauncherApp : Application
         }
         catch (Exception ex)
         {
-            DialogHelper.ShowMessage(ex.Message, Module.dr<string>(3821174857u),
+            DialogHelper.ShowConfirmation(ex.Message, Module.dr<string>(3821174857u),
                 MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
             result = false;
         }
@@ -236,16 +236,16 @@ public partial class LauncherApp : Application
     public static void CheckSystemAndReport()
     {
         string reason = null;
-        if (CheckRequirements(out reason))
+        if (ValidateWorkingDirectory(out reason))
             return;
 
-        DialogHelper.ShowMessage(
+        DialogHelper.ShowConfirmation(
             string.Concat(new string[]
             {
                 Module.dr<string>(4193869606u), Environment.NewLine, Environment.NewLine, Module.dp<string>(3805923700u), reason
             }),
             Module.dn<string>(1501968930u), MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
-        ExitApplication();
+        ExitLauncher();
     }
 
     internal static void ShowMainWindow()
@@ -259,6 +259,6 @@ public partial class LauncherApp : Application
             SetFlag(Module.ds<string>(1342827467u));
             return;
         }
-        ExitApplication();
+        ExitLauncher();
     }
 }

@@ -75,8 +75,8 @@ public partial class LauncherApp : Application
         }
         if (silent == false)
         {
-            _nWQmtWqmdbWUsB3bYHAIHEOjESe("", false, 1, null);
-            _occHilR4weQl95rIMVTtIi8dG4m();
+            Restart("", false, 1, null);
+            ExitLauncher();
         }
     }
 
@@ -93,7 +93,7 @@ public partial class LauncherApp : Application
             return;
         }
         // The follow-up action runs only when the user answers Yes.
-        if (ShowMessageBox(ConcatArray(new String[] { Module.dp<string>(1417723126u), Environment.NewLine, Environment.NewLine, report, Environment.NewLine, Environment.NewLine, Module.dp<string>(1055126025u) }), Module.dq<string>(3346929810u), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes) _occHilR4weQl95rIMVTtIi8dG4m();
+        if (ShowMessageBox(ConcatArray(new String[] { Module.dp<string>(1417723126u), Environment.NewLine, Environment.NewLine, report, Environment.NewLine, Environment.NewLine, Module.dp<string>(1055126025u) }), Module.dq<string>(3346929810u), MessageBoxButton.YesNo, MessageBoxImage.Hand) == MessageBoxResult.Yes) ExitLauncher();
     }
 
     /// <summary>
@@ -105,14 +105,14 @@ public partial class LauncherApp : Application
         if (IsDebugEnabled)
         {
             IniFile iniFile = new IniFile(CombinePath(GetCurrentDirectory(), Module.dn<string>(657819153u)));
-            iniFile._0vRgWDozXCFFieixE7glik(Module.dr<string>(3548107796u), Module.dn<string>(4040917363u), Module.dp<string>(2411733212u));
-            iniFile._0vRgWDozXCFFieixE7glik(Module.dp<string>(2868111530u), Module.dr<string>(3915334511u), Module.dq<string>(2075817873u));
-            iniFile._0vRgWDozXCFFieixE7glik(Module.dq<string>(706314473u), Module.ds<string>(2079552101u), Module.ds<string>(1509110062u));
-            iniFile._0vRgWDozXCFFieixE7glik(Module.dr<string>(3644393155u), Module.ds<string>(3354601967u), Module.ds<string>(267601643u));
-            _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dp<string>(1123851708u));
-            _lY1egPpTEmDdcBGlJFmEAHWTyDm(Module.ds<string>(439107918u));
+            iniFile.WriteValue(Module.dr<string>(3548107796u), Module.dn<string>(4040917363u), Module.dp<string>(2411733212u));
+            iniFile.WriteValue(Module.dp<string>(2868111530u), Module.dr<string>(3915334511u), Module.dq<string>(2075817873u));
+            iniFile.WriteValue(Module.dq<string>(706314473u), Module.ds<string>(2079552101u), Module.ds<string>(1509110062u));
+            iniFile.WriteValue(Module.dr<string>(3644393155u), Module.ds<string>(3354601967u), Module.ds<string>(267601643u));
+            Log(Module.dp<string>(1123851708u));
+            Log(Module.ds<string>(439107918u));
         }
-        _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.ds<string>(3992126900u));
+        Log(Module.ds<string>(3992126900u));
         string defaultFile = CombinePath(GetCurrentDirectory(), Module.ds<string>(1576192956u));
         // The default file is written only when it is missing, which keeps any existing content
         // the user has.
@@ -126,8 +126,8 @@ public partial class LauncherApp : Application
         // This call blocks until the dialog closes. The two log calls after it run only once the
         // window is gone.
         viewModel.ShowDialog();
-        _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dq<string>(369412172u));
-        _lY1egPpTEmDdcBGlJFmEAHWTyDm(Module.ds<string>(439107918u));
+        Log(Module.dq<string>(369412172u));
+        Log(Module.ds<string>(439107918u));
     }
 
     static internal bool CheckVersionInfo(bool force, bool autoConfirm)
@@ -139,7 +139,7 @@ public partial class LauncherApp : Application
         }
         // When an update is already pending, only a forced call goes on to the update window. In
         // that case the version comparison and the confirmation prompt are skipped.
-        bool updatePending = _5wcxQBpExQst0K6hdzL19jQ9dVb(ConcatStrings(Module.dq<string>(529910559u), ConfiguredVersion == null ? null : ToStringValue(ConfiguredVersion)));
+        bool updatePending = GetFlag(ConcatStrings(Module.dq<string>(529910559u), ConfiguredVersion == null ? null : ToStringValue(ConfiguredVersion)));
         if (updatePending && force == false)
         {
             return false;
@@ -147,23 +147,23 @@ public partial class LauncherApp : Application
         if (updatePending == false)
         {
             var configuredVersion = ConfiguredVersion;
-            var availableVersion = _Jm6SUllkSPd6c70imCGDyY3LDMc;
+            var availableVersion = ServerVersion;
             // The update check needs both the configured and the available version. If either is
             // null, the method returns false without asking the user.
             if (VersionEquals(configuredVersion, null) || VersionEquals(availableVersion, null))
             {
-                _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dr<string>(3963022650u));
+                Log(Module.dr<string>(3963022650u));
                 return false;
             }
-            _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dq<string>(2130212553u));
+            Log(Module.dq<string>(2130212553u));
             // Unless forced, a version pair that the updater already knows ends the check quietly.
             // A forced call always continues to the prompt.
             if (force == false && Updater.ContainsVersionPair(configuredVersion, availableVersion))
             {
-                _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dq<string>(1374747769u));
+                Log(Module.dq<string>(1374747769u));
                 return false;
             }
-            _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dq<string>(309165147u));
+            Log(Module.dq<string>(309165147u));
             bool confirmed = true;
             // With autoConfirm the disk-space estimate and the question are skipped, and confirmed
             // stays true.
@@ -175,24 +175,24 @@ public partial class LauncherApp : Application
                 double requiredSpace = Updater.GetDirectorySize() / 1024.0 / 1024.0;
                 requiredSpace = RoundUp(requiredSpace / 10) * 10;
                 requiredSpace += 10;
-                _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dr<string>(782195734u));
+                Log(Module.dr<string>(782195734u));
                 // The invariant culture keeps the number format the same on every machine, so the
                 // decimal separator does not change with the user's locale.
                 string requiredSpaceText = requiredSpace.ToString(Module.ds<string>(4028755067u), GetInvariantCulture());
-                confirmed = DialogHelper.ShowMessage(
+                confirmed = DialogHelper.ShowConfirmation(
                 ConcatArray(new String[] { Module.ds<string>(805214555u), requiredSpaceText, Module.dr<string>(4041085745u), Environment.NewLine, Environment.NewLine, Module.dn<string>(87339984u) }),
 Module.dr<string>(3180573538u), MessageBoxButton.YesNo, MessageBoxImage.Question, 0, true);
             }
-            _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(ConcatStrings(Module.dn<string>(3362858232u), confirmed.ToString()));
+            Log(ConcatStrings(Module.dn<string>(3362858232u), confirmed.ToString()));
             // A declined update logs the configured version and returns false, so the update
             // window is never shown.
             if (confirmed == false)
             {
-                _lY1egPpTEmDdcBGlJFmEAHWTyDm(ConcatStrings(Module.dp<string>(1780320227u), ConfiguredVersion == null ? null : ToStringValue(ConfiguredVersion)));
-                _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dq<string>(1374747769u));
+                Log(ConcatStrings(Module.dp<string>(1780320227u), ConfiguredVersion == null ? null : ToStringValue(ConfiguredVersion)));
+                Log(Module.dq<string>(1374747769u));
                 return false;
             }
-            _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dn<string>(975139993u));
+            Log(Module.dn<string>(975139993u));
         }
         // Both paths that reach here, a confirmed update or a forced call with an update pending,
         // end in the modal update window. The method returns true only after that window closes.
@@ -200,7 +200,7 @@ Module.dr<string>(3180573538u), MessageBoxButton.YesNo, MessageBoxImage.Question
         UpdateCheckPage updatePage = new UpdateCheckPage(spinner);
         SetDataContext(spinner, updatePage);
         updatePage.ShowDialog();
-        _NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(Module.dp<string>(2292542390u));
+        Log(Module.dp<string>(2292542390u));
         return true;
     }
 
@@ -214,7 +214,7 @@ Module.dr<string>(3180573538u), MessageBoxButton.YesNo, MessageBoxImage.Question
         {
             _Z3idOUBQUG8OfdnmQ7H5lQAmuak = true;
             LoadXamlComponent(this, CreateUri(Module.dq<string>(3848667659u), UriKind.Relative));
-            AddStartupHandler(this, new StartupEventHandler(_89JdN9O4Rjb5yHl9PZ0GmViSAHR));
+            AddStartupHandler(this, new StartupEventHandler(Window_Startup));
         }
     }
 

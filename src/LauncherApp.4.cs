@@ -19,20 +19,20 @@ public partial class LauncherApp : Application
 			{
 				// With no dialog assigned yet this loop retries without pausing, so it busy-waits
 				// until RunLoading stores one.
-				if (_2pwCAPYr3QS5Y3Ivox9FH3VefVA == null)
+				if (Dialog == null)
 				{
 					continue;
 				}
-				ProgressDialog dialog = _2pwCAPYr3QS5Y3Ivox9FH3VefVA;
+				ProgressDialog dialog = Dialog;
 				bool lockTaken = false;
 				try
 				{
 					EnterLock(dialog, ref lockTaken);
 					// Checked again under the lock because the field may change between the first
 					// read and taking the lock.
-					if (_2pwCAPYr3QS5Y3Ivox9FH3VefVA != null)
+					if (Dialog != null)
 					{
-						_2pwCAPYr3QS5Y3Ivox9FH3VefVA.Progress += 0.01;
+						Dialog.Progress += 0.01;
 					}
 				}
 				finally
@@ -52,7 +52,7 @@ public partial class LauncherApp : Application
 		/// </summary>
 		internal void RunLoading(ProgressDialog dialog)
 		{
-			_2pwCAPYr3QS5Y3Ivox9FH3VefVA = dialog;
+			Dialog = dialog;
 			Pause(100);
 			dialog.Progress = 21.54985;
 			dialog.SubTitle = Module.dn<string>(3001887160u);
@@ -62,10 +62,10 @@ public partial class LauncherApp : Application
 			dialog.SubTitle = Module.dn<string>(899524896u);
 			string prefix = Module.ds<string>(1710833624u);
 			bool hostAllowed = LauncherApp.IsHostAllowed;
-			LauncherApp._NHgn8KOfhJQ0ZJHkaJqGHNcqSEg(AppendSuffix(prefix, hostAllowed.ToString()));
+			LauncherApp.Log(AppendSuffix(prefix, hostAllowed.ToString()));
 			// The flag is set under the same lock the progress loop takes, so the loop never adds
 			// a step after it stops being needed.
-			ProgressDialog lockTarget = _2pwCAPYr3QS5Y3Ivox9FH3VefVA;
+			ProgressDialog lockTarget = Dialog;
 			bool lockTaken = false;
 			try
 			{
@@ -130,7 +130,7 @@ public partial class LauncherApp : Application
 			dialog.Progress = 0.0;
 			dialog.Status = Module.ds<string>(2348358557u);
 			aah(UpdateSource, LocalVersion, RemoteVersion, progress);
-			LauncherApp._nWQmtWqmdbWUsB3bYHAIHEOjESe(Module.dp<string>(3487704890u), false, 1u, null);
+			LauncherApp.Restart(Module.dp<string>(3487704890u), false, 1u, null);
 		}
 
 		internal static void Pause(int milliseconds)

@@ -381,14 +381,14 @@ public partial class LauncherApp : Application
                 // "x". Without '=', the value is null.
                 key = key.Substring(1);
                 var text3 = text2 ?? "";
-                DebugLog("Found configuration option: " + key + "," + text3);
+                Log("Found configuration option: " + key + "," + text3);
                 // A repeated key replaces the earlier value, so the last occurrence on the command
                 // line wins.
                 if (settingsCache.ContainsKey(key))
                 {
                     var oldValue = settingsCache[key] ?? "";
                     var newValue = text2 ?? "";
-                    DebugLog("Overriding configuration option: " + key + "," + oldValue + "," + newValue);
+                    Log("Overriding configuration option: " + key + "," + oldValue + "," + newValue);
                     settingsCache.Remove(key);
                 }
 

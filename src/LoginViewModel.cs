@@ -151,7 +151,7 @@ public sealed class LoginViewModel : DialogWindowBase
         // When automatic login is on, the user must confirm with OK, or it is switched off and
         // nothing is accepted.
         if (this.AutoLogin
-            && !DialogHelper.ShowMessage(Properties.Resources.LoginWindowModel_AutomaticLogin, Properties.Resources.LoginWindowModel_PleaseTypePassword, MessageBoxButton.OKCancel, MessageBoxImage.Hand, 3, true))
+            && !DialogHelper.ShowConfirmation(Properties.Resources.LoginWindowModel_AutomaticLogin, Properties.Resources.LoginWindowModel_PleaseTypePassword, MessageBoxButton.OKCancel, MessageBoxImage.Hand, 3, true))
         {
             this.AutoLogin = false;
             return;

@@ -88,12 +88,12 @@ public partial class MainWindow5 : Window
 
 	private void OnClosing(object sender, CancelEventArgs e)
 	{
-		// Closing goes ahead only when m_IsAutoUpdateEnabled is true; otherwise the close is
-		// cancelled and the update command is queued.
-		e.Cancel = !((ObservableBase)DataContext).GetPropertyValue<bool>("m_IsAutoUpdateEnabled");
+		// Closing goes ahead only when CanClose is true; otherwise the close is cancelled and the
+		// exit command is queued.
+		e.Cancel = !((ObservableBase)DataContext).GetPropertyValue<bool>("CanClose");
 		if (e.Cancel)
 		{
-			// Posting from a separate thread lets the update command run after this Closing
+			// Posting from a separate thread lets the exit command run after this Closing
 			// handler has returned.
 			new Thread(() =>
 			{
@@ -133,6 +133,6 @@ public partial class MainWindow5 : Window
 
 	private void InvokeAutoUpdate()
 	{
-		((ObservableBase)DataContext).InvokeCommand("CallAutoUpdate", null);
+		((ObservableBase)DataContext).InvokeCommand("ExitCommand", null);
 	}
 }

@@ -53,7 +53,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         // The settings file sits in the current working directory, so launching from another
         // folder reads and writes a different file.
         _settingsFilePath = Path.Combine(Environment.CurrentDirectory, @"x");
-        LauncherApp.LogMessage(@"Settings file: " + _settingsFilePath);
+        LauncherApp.Log(@"Settings file: " + _settingsFilePath);
         _disableRenderVersionText = false;
         _warnOnPluginLoad = false;
         _pluginTimeoutThreshold = 10000;
@@ -61,7 +61,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         _consoleKey = Keys.F4;
         _consoleRenderingMethod = ConsoleRenderingMethodEnum.Automatic;
         _disableSplashSound = false;
-        LauncherApp.LogMessage(@"Loading launcher settings...");
+        LauncherApp.Log(@"Loading launcher settings...");
         // A missing settings file is not an error: every option keeps the default assigned above.
         if (File.Exists(_settingsFilePath))
         {
@@ -99,15 +99,15 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
             }
             catch (Exception e)
             {
-                LauncherApp.LogMessage(@"Failed to load settings: " + e);
-                DialogHelper.ShowMessage(@"The settings could not be loaded. Default values will be used.", @"Launch options",
-                    MessageBoxButton.OK, MessageBoxImage.Hand, MessageBoxResult.None, false);
+                LauncherApp.Log(@"Failed to load settings: " + e);
+                DialogHelper.ShowConfirmation(@"The settings could not be loaded. Default values will be used.", @"Launch options",
+                    MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
             }
         }
 
         // The startup script is parsed before plugins are scanned so that plugins named in
         // LoadPlugin lines can be pre-checked once they are found.
-        LauncherApp.LogMessage(@"Reading startup script...");
+        LauncherApp.Log(@"Reading startup script...");
         var loadedPlugins = new List<string>();
         var sb = new StringBuilder();
         var startupScriptPath = Path.Combine(Environment.CurrentDirectory, @"LauncherStartup.txt");
@@ -156,17 +156,17 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         var pluginPath = Path.Combine(Environment.CurrentDirectory, @"RagePluginHook");
         if (!Directory.Exists(pluginPath))
         {
-            LauncherApp.LogMessage(@"Plugin directory doesn't exist!");
+            LauncherApp.Log(@"Plugin directory doesn't exist!");
             // The folder is created so that the file search below finds nothing instead of
             // throwing.
             Directory.CreateDirectory(pluginPath);
         }
 
-        LauncherApp.LogMessage(@"Searching for plugins...");
+        LauncherApp.Log(@"Searching for plugins...");
         var pluginFilePaths = Directory.GetFiles(pluginPath, @"*.dll", SearchOption.TopDirectoryOnly);
         foreach (var pluginFilePath in pluginFilePaths)
         {
-            LauncherApp.LogMessage(@"Plugin Found: " + pluginFilePath + @".");
+            LauncherApp.Log(@"Plugin Found: " + pluginFilePath + @".");
             // The extension is compared case-insensitively, so ".DLL" files are accepted too.
             if (Path.GetExtension(pluginFilePath).ToLower() != @".dll") continue;
             try
@@ -203,7 +203,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
                 {
                     if (string.IsNullOrWhiteSpace(pluginDescription))
                         pluginDescription = "Unnamed Plugin";
-                    LauncherApp.LogMessage(@"Plugin: " + pluginName + @" " + pluginVersion + @", " + pluginDescription +
+                    LauncherApp.Log(@"Plugin: " + pluginName + @" " + pluginVersion + @", " + pluginDescription +
                                            @", " + pluginFilePath + @".");
                     var pluginInfoToAdd = new PluginInfo(this, pluginName, pluginVersion,
                         pluginDescription, pluginFilePath);
@@ -220,7 +220,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
             }
             catch (Exception e)
             {
-                LauncherApp.LogMessage(@"Failed to read plugin " + pluginFilePath + @": " + e.GetType().FullName +
+                LauncherApp.Log(@"Failed to read plugin " + pluginFilePath + @": " + e.GetType().FullName +
                                        @" - " + e.Message);
             }
         }
@@ -246,7 +246,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         _setAllPluginLoadOptionsCheckedCommand = new RelayCommand(value => setAllPluginLoadOptionsChecked((bool)value),
             _ => _pluginLoadOptions.Count > 0, null, Array.Empty<string>());
         _restartWithElevatedPrivilegesCommand = new RelayCommand(_ =>
-                LauncherApp.RestartElevated(@"-options"),
+                LauncherApp.RelaunchWithFlag(@"-options"),
             _ => CanExit && IsNotElevated, this, new[] { nameof(CanExit), nameof(IsNotElevated) });
         // This command only runs with an int parameter.
         _verifyIntegrityOfSteamGameCacheCommand = new RelayCommand(value => LauncherApp.VerifyGameFiles((int)value),
@@ -259,13 +259,18 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         });
         _openLinkCommand = new RelayCommand(link => Process.Start((string)link), link => link != null, null,
             Array.Empty<string>());
-        _restartWithLoggingCommand = new RelayCommand(_ => LauncherApp.RestartWithLogging(@"-log"),
+        _restartWithLoggingCommand = new RelayCommand(_ => LauncherApp.Restart(@"-log", false, 0u, null),
             _ => CanExit && IsLoggingNotEnabled, this, new[] { nameof(CanExit), nameof(IsLoggingNotEnabled) });
-        LauncherApp.LogMessage(@"Launch options ready.");
+        LauncherApp.Log(@"Launch options ready.");
         // The announcement is fetched on a background thread so the constructor does not wait for
         // the request. AnnouncementText is then set from that thread.
         var ss = new ThreadStart(showAnnouncment);
         new Thread(ss).Start();
+    }
+
+    private static dnlib.DotNet.ModuleDefMD LoadModule(string path)
+    {
+        return dnlib.DotNet.ModuleDefMD.Load(path);
     }
 
     public LaunchModeOption LaunchMode
@@ -485,7 +490,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         get
         {
             string r;
-            string dir = Updater.BackupFilePath;
+            string dir = Updater.RPHCacheZipPath;
             if (File.Exists(dir))
                 try
                 {
@@ -962,8 +967,8 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
 
     private void ResetCommandFunction()
     {
-        if (!DialogHelper.ShowMessage(@"Reset all launch options to their default values?", @"Reset settings",
-                MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.None, false)) return;
+        if (!DialogHelper.ShowConfirmation(@"Reset all launch options to their default values?", @"Reset settings",
+                MessageBoxButton.YesNo, MessageBoxImage.Exclamation, 0, false)) return;
         // Reset deletes only the settings file. The startup script and commandline.txt are left as
         // they are before the restart.
         if (File.Exists(_settingsFilePath)) File.Delete(_settingsFilePath);
@@ -973,7 +978,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
 
     private void SaveCommandFunction()
     {
-        LauncherApp.LogMessage(@"Saving launch options...");
+        LauncherApp.Log(@"Saving launch options...");
         // The window is closed before anything is written. The files are written afterwards in
         // this order: settings, startup script, command line.
         CanClose = true;
@@ -988,9 +993,9 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         settings.WriteValue(@"Hook", @"DisableSplashSound", _disableSplashSound.ToString());
         var startupScriptContents = StartupScriptPreviewContents;
         File.WriteAllText(Path.Combine(Environment.CurrentDirectory, @"LauncherStartup.txt"), startupScriptContents);
-        LauncherApp.LogMessage(@"Startup script saved.");
+        LauncherApp.Log(@"Startup script saved.");
         saveCommandLineOptions();
-        LauncherApp.LogMessage(@"Launch options saved.");
+        LauncherApp.Log(@"Launch options saved.");
         LauncherApp.ShowStatus(@"Launch options saved.");
     }
 
@@ -1002,7 +1007,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         CanClose = true;
         View.Close();
         LauncherApp.ShowStatus(@"Please wait until all game backups/reversions are complete before returning to the selection screen.");
-        LauncherApp.KillLauncher();
+        LauncherApp.ExitLauncher();
     }
 
     private void setAllPluginLoadOptionsChecked(bool @checked)
@@ -1017,7 +1022,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         if (GameReverters.Count == Updater.GetVersionPairs().Length)
             foreach (var gameReverter in GameReverters)
                 if (!ReferenceEquals(gameReverter, sender))
-                    gameReverter.Refresh();
+                    gameReverter.RefreshVersionState();
 
         initializeGameReverters();
         initGameVersion();
@@ -1029,7 +1034,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
 
     private void showAnnouncment()
     {
-        AnnouncementText = LauncherApp.ClientRequestString(5000);
+        AnnouncementText = LauncherApp.FetchLatestVersion(5000);
     }
 
     private void onBetterPluginInfoPrpertyChangedEventHandler(object sender,

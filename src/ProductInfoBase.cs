@@ -19,6 +19,11 @@ internal abstract class ProductInfoBase
 	public abstract string InternalDRMName { get; }
 
 	/// <summary>
+	/// The channel that the launcher's own updates come from.
+	/// </summary>
+	public abstract string UpdateChannel { get; }
+
+	/// <summary>
 	/// Overridable; by default every product reports the launcher's configured version.
 	/// </summary>
 	internal virtual System.Version GetAssemblyVersion()

@@ -18,6 +18,15 @@ internal static class ShellIntegration
 	}
 
 	/// <summary>
+	/// The launch options that the store client keeps for the app in the user's config file.
+	/// </summary>
+	internal static string ReadLaunchOptions(int user, int appId)
+	{
+		ConfigNode apps = ShellIntegration.LoadConfigFile(user).Root["Software"]["Valve"]["Steam"]["apps"];
+		return apps[appId.ToString()]["LaunchOptions"].Content.Value;
+	}
+
+	/// <summary>
 	/// Returns null rather than a path when the file is absent, so callers of LoadConfigFile and
 	/// SaveConfigFile receive a null path.
 	/// </summary>

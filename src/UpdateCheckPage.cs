@@ -53,7 +53,7 @@ public sealed class UpdateCheckPage : ProgressDialog
             {
                 // Failures are shown to the user and then swallowed, so the dialog still closes
                 // below.
-                DialogHelper.ShowMessage("An error occurred while loading: " + e.ToString(), Properties.Resources.DataLoadingWindow_ExceptionWhenLoadingTitle0, MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
+                DialogHelper.ShowConfirmation("An error occurred while loading: " + e.ToString(), Properties.Resources.DataLoadingWindow_ExceptionWhenLoadingTitle0, MessageBoxButton.OK, MessageBoxImage.Hand, 0, false);
             }
         }
 

@@ -121,7 +121,7 @@ internal static class Updater
 
             using (Archive cache = Archive.Open(RPHCacheZipPath))
             {
-                string entryName = from.ToString() + "" + to.ToString();
+                string entryName = from.ToString() + "," + to.ToString();
                 ArchiveEntry package = cache.Entries.FirstOrDefault(entry => entry.Name == entryName);
                 if (package == null)
                 {
@@ -175,7 +175,7 @@ internal static class Updater
                         ArchiveEntry installerEntry = packageArchive.Entries.FirstOrDefault(entry => entry.Name.ToUpper().Contains(""));
                         if (installerEntry != null)
                         {
-                            string installerPath = Path.Combine(LauncherApp.GetTempDirectory(), installerEntry.Name);
+                            string installerPath = Path.Combine(LauncherApp.CreateTempDirectory(), installerEntry.Name);
                             ExtractEntry(installerEntry, installerPath);
                             if (File.Exists(installerPath))
                             {
@@ -237,11 +237,11 @@ internal static class Updater
         }
 
         bool removeCache = false;
-        string tempDirectory = LauncherApp.GetTempDirectory();
+        string tempDirectory = LauncherApp.CreateTempDirectory();
 
         using (Archive cache = Archive.Open(RPHCacheZipPath))
         {
-            ArchiveEntry package = cache.Entries.FirstOrDefault(entry => entry.Name == from.ToString() + "" + to.ToString());
+            ArchiveEntry package = cache.Entries.FirstOrDefault(entry => entry.Name == from.ToString() + "," + to.ToString());
             ArchiveEntry[] entries = cache.Entries;
             for (int i = 0; i < entries.Length; i++)
             {
@@ -366,7 +366,7 @@ internal static class Updater
             return;
         }
 
-        Version targetVersion = LauncherApp.TargetVersion;
+        Version targetVersion = LauncherApp.ServerVersion;
         string rphPath = Path.Combine(Environment.CurrentDirectory, "RAGEPluginHook.exe");
         string secondPath = Path.Combine(Environment.CurrentDirectory, "");
         string optionalPath = Path.Combine(Environment.CurrentDirectory, "");
@@ -377,7 +377,7 @@ internal static class Updater
         {
             report("");
             string message = LauncherApp.IsHostReachable ? "" : "";
-            int choice = DialogHelper.ShowMessage(message, "", "", "", "", MessageBoxImage.Exclamation, 1, true);
+            int choice = DialogHelper.ShowCustomMessage(message, "", "", "", "", MessageBoxImage.Exclamation, 1, true);
             if (choice == 1)
             {
                 CheckForUpdates(action);
@@ -389,7 +389,7 @@ internal static class Updater
                 return;
             }
 
-            targetVersion = LauncherApp.TargetVersion;
+            targetVersion = LauncherApp.ServerVersion;
             if (ContainsVersionPair(currentVersion, targetVersion))
             {
                 return;
@@ -400,7 +400,7 @@ internal static class Updater
         if (downloadUrl != null)
         {
             string fileName = Path.GetFileName(downloadUrl);
-            downloadPath = Path.Combine(LauncherApp.GetTempDirectory(), fileName);
+            downloadPath = Path.Combine(LauncherApp.CreateTempDirectory(), fileName);
 
             report("");
             try
@@ -427,11 +427,11 @@ internal static class Updater
             {
                 if (!LauncherApp.CheckServerReachable(false))
                 {
-                    DialogHelper.ShowMessage("", "", "", null, null, MessageBoxImage.Hand, 0, false);
+                    DialogHelper.ShowCustomMessage("", "", "", null, null, MessageBoxImage.Hand, 0, false);
                 }
                 else
                 {
-                    DialogHelper.ShowMessage("", "", "", null, null, MessageBoxImage.Hand, 0, false);
+                    DialogHelper.ShowCustomMessage("", "", "", null, null, MessageBoxImage.Hand, 0, false);
                 }
 
                 CheckForUpdates(action);
@@ -440,7 +440,7 @@ internal static class Updater
         }
 
         report("");
-        string tempDirectory = LauncherApp.GetTempDirectory();
+        string tempDirectory = LauncherApp.CreateTempDirectory();
         if (!File.Exists(RPHCacheZipPath))
         {
             Archive.Unpack(RPHCacheZipPath);
@@ -456,14 +456,14 @@ internal static class Updater
         }
 
         report("");
-        string packagePath = Path.Combine(tempDirectory, currentVersion.ToString() + "" + targetVersion.ToString());
+        string packagePath = Path.Combine(tempDirectory, currentVersion.ToString() + "," + targetVersion.ToString());
         string[] files = { rphPath, secondPath, corePath, optionalPath, downloadPath };
         files = files.Where(File.Exists).ToArray();
         report("");
         Archive.Unpack(packagePath, null, files);
         Archive.Unpack(RPHCacheZipPath, null, Directory.GetFiles(tempDirectory));
         report("");
-        LauncherApp.CleanUpDirectory(tempDirectory, false);
+        LauncherApp.DeleteDirectory(tempDirectory, false);
     }
 
     internal static string FetchDownloadUrl(Version version)

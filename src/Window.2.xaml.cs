@@ -41,7 +41,7 @@ public class MainWindow2 : Window, IComponentConnector
 
     private void Window_Closing(object obj, CancelEventArgs E)
     {
-        E.Cancel = !((ObservableBase)base.DataContext).GetPropertyValue<bool>("UpdateAllowclose");
+        E.Cancel = !((ObservableBase)base.DataContext).GetPropertyValue<bool>("AllowExit");
     }
 
     [DebuggerNonUserCode]
@@ -52,7 +52,7 @@ public class MainWindow2 : Window, IComponentConnector
         if (!_contentLoaded)
         {
             this._contentLoaded = true;
-            Uri resourceLocater = new Uri("/Packager;component/window.xaml", UriKind.Relative);
+            Uri resourceLocater = new Uri("/Launcher;component/window.2.xaml", UriKind.Relative);
             Application.LoadComponent(this, resourceLocater);
         }
     }

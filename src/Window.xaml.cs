@@ -44,7 +44,7 @@ public partial class LauncherApp : Application
     #region unhandled Exeptions
     private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
     {
-        Action<string> writeEx = ProcessFile;
+        Action<string> writeEx = Log;
         string s = "\n== Exception Details ==\n";
         writeEx(s + "\n");
         string msg = ((Exception)e.ExceptionObject).ToString();
@@ -191,19 +191,19 @@ public partial class LauncherApp : Application
         // Disabling the last plugin writes the Base64 of an empty string, which reads back as an
         // empty value.
         enabledPlugins = Convert.ToBase64String(Encoding.UTF8.GetBytes(enabledPlugins ?? string.Empty));
-        iniFile._0vRgWDozXCFFieixE7glik("Plugins", "Enabled", enabledPlugins);
+        iniFile.WriteValue("Plugins", "Enabled", enabledPlugins);
     }
     #endregion
 
     #region Utils
     internal static void RelaunchWithFlag(string arguments = "")
     {
-        _nWQmtWqmdbWUsB3bYHAIHEOjESe(arguments + " /option1", true, 1u, null);
+        Restart(arguments + " /option1", true, 1u, null);
     }
 
     internal static void RelaunchWithFlagAndParameter(string arguments = "")
     {
-        _nWQmtWqmdbWUsB3bYHAIHEOjESe(arguments + " /option2", true, 0u, "parameter");
+        Restart(arguments + " /option2", true, 0u, "parameter");
     }
 
     [Obsolete]
@@ -215,7 +215,7 @@ public partial class LauncherApp : Application
         process.StartInfo.Arguments += " /option3";
         process.StartInfo.Arguments += " " + arguments;
         process.Start();
-        _occHilR4weQl95rIMVTtIi8dG4m();
+        ExitLauncher();
     }
 
     [Obsolete]
@@ -227,7 +227,7 @@ public partial class LauncherApp : Application
         process.StartInfo.Arguments += " " + arguments;
         process.StartInfo.Verb = "runas";
         process.Start();
-        _occHilR4weQl95rIMVTtIi8dG4m();
+        ExitLauncher();
     }
 
     private static void LoadEmbeddedAssembly()
@@ -265,18 +265,18 @@ public partial class LauncherApp : Application
             return false;
         }
 
-        // appInfo.Company and appInfo.Product are used as file names expected in the working
+        // Config.Company and Config.Product are used as file names expected in the working
         // directory; Product is optional when null.
-        if (!File.Exists(Path.Combine(currentDirectory, appInfo.Company)))
+        if (!File.Exists(Path.Combine(currentDirectory, Config.Company)))
         {
-            errorMessage = string.Concat(new string[] { "The file ", appInfo.Company, " was not found in ", currentDirectory, "." });
+            errorMessage = string.Concat(new string[] { "The file ", Config.Company, " was not found in ", currentDirectory, "." });
             return false;
         }
 
-        string productFile = appInfo.Product;
+        string productFile = Config.Product;
         if (productFile != null && !File.Exists(Path.Combine(currentDirectory, productFile)))
         {
-            errorMessage = string.Concat(new string[] { "The file ", appInfo.Product, " was not found in ", currentDirectory, "." });
+            errorMessage = string.Concat(new string[] { "The file ", Config.Product, " was not found in ", currentDirectory, "." });
             return false;
         }
 

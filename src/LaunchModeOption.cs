@@ -1,0 +1,4 @@
+public enum LaunchModeOption : int
+{
+    Automatic = 0,
+}
