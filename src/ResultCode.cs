@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The launcher's update source on one channel: the version that the channel offers and the
-/// package that holds it.
+/// The launcher's update source on one channel of its update server, the one that
+/// FetchLatestVersion(int) asks: the version that the channel offers and the package that holds it.
 /// </summary>
 internal sealed class ResultCode
 {
@@ -10,7 +10,7 @@ internal sealed class ResultCode
 
     internal ResultCode(string channel)
     {
-        channelUri = "https://cdn.ragepluginhook.net/" + channel + "/";
+        channelUri = "https://updates.example/launcher/" + channel + "/";
     }
 
     internal Uri VersionUri => new Uri(channelUri + "version.txt");
