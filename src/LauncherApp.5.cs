@@ -109,6 +109,9 @@ public partial class LauncherApp : Application
             MainWindow2 reportWindow = new MainWindow2();
             ReportViewModel report = new ReportViewModel(reportWindow);
             report.MiniDumpPath = GetSettings()["f_minidump"];
+            string pluginPath;
+            GetSettings().TryGetValue("f_plugin", out pluginPath);
+            report.CrashedPluginPath = pluginPath;
             SetDataContext(reportWindow, report);
             report.ShowDialog();
         }
@@ -295,17 +298,25 @@ public partial class LauncherApp : Application
     internal static bool IsOnSystemDrive => string.Equals(GetPathRoot(GetCurrentDirectory()), GetPathRoot(GetFolderPath(Environment.SpecialFolder.Windows)), StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
-    /// The Visual C++ runtime of that version (10 for 2010, 14 for 2015 and later) is installed.
+    /// The x64 Visual C++ runtime of that version (10 for 2010, 14 for 2015 and later) is
+    /// installed. Its installers record it in the 64-bit or in the 32-bit view of the registry.
     /// </summary>
     internal static bool IsVisualCppRuntimeInstalled(float version)
     {
         string path = string.Format(GetInvariantCulture(), version < 14f
             ? @"SOFTWARE\Microsoft\VisualStudio\{0:0.0}\VC\VCRedist\x64"
             : @"SOFTWARE\Microsoft\VisualStudio\{0:0.0}\VC\Runtimes\x64", version);
-        using (RegistryKey key = OpenRegistrySubKey(RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32), path))
+        foreach (RegistryView view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
         {
-            return key != null && Convert.ToInt32(GetRegistryValueOrDefault(key, "Installed", 0)) == 1;
+            using (RegistryKey key = OpenRegistrySubKey(RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view), path))
+            {
+                if (key != null && Convert.ToInt32(GetRegistryValueOrDefault(key, "Installed", 0)) == 1)
+                {
+                    return true;
+                }
+            }
         }
+        return false;
     }
 
     /// <summary>
@@ -360,12 +371,25 @@ public partial class LauncherApp : Application
         return IsNullOrWhiteSpaceText(channel) ? null : new ResultCode(channel);
     }
 
+    /// <summary>
+    /// As with FetchLatestVersion, a request that fails reads as version 0.0.0.0, which offers no
+    /// update.
+    /// </summary>
     private static string ReadRemoteVersion(ResultCode source)
     {
-        using (WebResponse response = GetResponse(CreateWebRequest(source.VersionUri)))
-        using (StreamReader reader = CreateStreamReader(GetResponseStream(response)))
+        try
         {
-            return TrimText(ReadToEnd(reader));
+            WebRequest request = CreateWebRequest(source.VersionUri);
+            SetRequestTimeout(request, 5000);
+            using (WebResponse response = GetResponse(request))
+            using (StreamReader reader = CreateStreamReader(GetResponseStream(response)))
+            {
+                return TrimText(ReadToEnd(reader));
+            }
+        }
+        catch
+        {
+            return ToStringValue(CreateVersion(0, 0, 0, 0));
         }
     }
 
