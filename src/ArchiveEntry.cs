@@ -68,9 +68,7 @@ internal sealed class ArchiveEntry
         byte[] buffer = new byte[0x100000];
         long dataStart = this.m_dataStart;
         long dataSize = this.m_dataSize;
-        // OpenOrCreate does not truncate, so a longer existing file keeps its old trailing bytes
-        // after the new data.
-        FileStream stream = File.Open(path, FileMode.OpenOrCreate, FileAccess.Write);
+        FileStream stream = File.Open(path, FileMode.Create, FileAccess.Write);
         try
         {
             m_stream.Position = dataStart;

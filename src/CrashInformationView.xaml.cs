@@ -459,12 +459,12 @@ public sealed class ReportViewModel : DialogWindowBase
             else
             {
                 // Keeps only the log from the start of the line holding the last occurrence of the
-                // marker. If the marker is on the first line, LastIndexOf returns -1, and adding
-                // the newline length gives an offset of 1 rather than 0.
+                // marker; a marker on the first line keeps the log from offset 0.
                 int index = log.LastIndexOf(Module.dn<string>(4175741487u), StringComparison.InvariantCulture);
                 if (index > -1)
                 {
-                    index = log.LastIndexOf(Environment.NewLine, index, StringComparison.InvariantCulture) + Environment.NewLine.Length;
+                    int lineStart = log.LastIndexOf(Environment.NewLine, index, StringComparison.InvariantCulture);
+                    index = lineStart > -1 ? lineStart + Environment.NewLine.Length : 0;
                     log = log.Substring(index);
                 }
             }

@@ -1,6 +1,7 @@
 /// <summary>
 /// What a scan of the working folder found. None is zero, so any match counts as nonzero;
-/// Unknown means the folder has not been classified yet.
+/// Unknown means the folder has not been classified yet. The crash report names the same six
+/// values otherwise.
 /// </summary>
 public enum ImageKind : int
 {
@@ -9,10 +10,10 @@ public enum ImageKind : int
     KnownExecutable = 2,
     KnownSection = 3,
     EmbeddedSignature = 4,
-    Managed = 5,
-    Native = 6,
-    Win32 = 7,
-    Win64 = 8,
-    Mixed = 9,
     Unknown = -1,
+    Managed = Unknown,
+    Native = MarkerFile,
+    Win32 = KnownExecutable,
+    Win64 = KnownSection,
+    Mixed = EmbeddedSignature,
 }

@@ -147,7 +147,7 @@ public partial class LauncherApp : Application
         if (updatePending == false)
         {
             var configuredVersion = ConfiguredVersion;
-            var availableVersion = ServerVersion;
+            var availableVersion = ConfiguredLauncherVersion;
             // The update check needs both the configured and the available version. If either is
             // null, the method returns false without asking the user.
             if (VersionEquals(configuredVersion, null) || VersionEquals(availableVersion, null))

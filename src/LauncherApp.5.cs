@@ -76,8 +76,8 @@ public partial class LauncherApp : Application
         ShutdownMode = ShutdownMode.OnExplicitShutdown;
         AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
         IsReady = e.Args.Contains("-log");
-        forceOffline = HasSetting("f_offline");
-        IsDebugEnabled = HasSetting("f_debug");
+        forceOffline = HasSetting("offline");
+        IsDebugEnabled = HasSetting("debug");
         if (!IsFirstInstance())
         {
             ExitLauncher();
@@ -95,7 +95,8 @@ public partial class LauncherApp : Application
             return;
         }
 
-        ShowMainWindow();
+        if (!GetFlag(Module.ds<string>(1342827467u)))
+            ShowMainWindow();
         MainWindow dependencyWindow = new MainWindow();
         DependencyCheckViewModel dependencyCheck = new DependencyCheckViewModel(dependencyWindow);
         SetDataContext(dependencyWindow, dependencyCheck);
@@ -104,13 +105,13 @@ public partial class LauncherApp : Application
         isInitialized = true;
         ScanDirectories(false);
 
-        if (HasSetting("f_minidump"))
+        if (HasSetting("minidump"))
         {
             MainWindow2 reportWindow = new MainWindow2();
             ReportViewModel report = new ReportViewModel(reportWindow);
-            report.MiniDumpPath = GetSettings()["f_minidump"];
+            report.MiniDumpPath = GetSettings()["minidump"];
             string pluginPath;
-            GetSettings().TryGetValue("f_plugin", out pluginPath);
+            GetSettings().TryGetValue("plugin", out pluginPath);
             report.CrashedPluginPath = pluginPath;
             SetDataContext(reportWindow, report);
             report.ShowDialog();
@@ -195,11 +196,6 @@ public partial class LauncherApp : Application
         {
         }
     }
-
-    /// <summary>
-    /// The version that the update server offers beside ConfiguredVersion; null while offline.
-    /// </summary>
-    internal static Version ServerVersion => CheckServerReachable(false) ? FetchLatestVersion() : null;
 
     /// <summary>
     /// The file version of the game's executable, read once; null when the file is missing.

@@ -328,19 +328,19 @@ public partial class LauncherApp : Application
             if (!(customAttribute.AttributeType.FullName == "LegitInfoAttribute"))
             {
                 if (customAttribute.AttributeType.FullName == "VersionAttribute")
-                    version = customAttribute.ConstructorArguments[0].Value as string;
+                    version = customAttribute.ConstructorArguments[0].Value?.ToString();
                 continue;
             }
 
-            value = customAttribute.ConstructorArguments[0].Value as string;
+            value = customAttribute.ConstructorArguments[0].Value?.ToString();
             result = true;
 
             // Only the UP_Object and License named properties are read; others are ignored.
             foreach (var namedArgument in customAttribute.Properties)
                 if (namedArgument.Name == "UP_Object")
-                    upObject = namedArgument.Argument.Value as string;
+                    upObject = namedArgument.Argument.Value?.ToString();
                 else if (namedArgument.Name == "License")
-                    license = namedArgument.Argument.Value as string;
+                    license = namedArgument.Argument.Value?.ToString();
         }
 
         return result;
@@ -377,9 +377,9 @@ public partial class LauncherApp : Application
                     key = text;
                 }
 
-                // Only the first character is removed, so "gf_mode=x" gives key "f_mode" and value
-                // "x". Without '=', the value is null.
-                key = key.Substring(1);
+                // The "gf_" prefix is removed, so "gf_mode=x" gives key "mode" and value "x".
+                // Without '=', the value is null.
+                key = key.Substring(3);
                 var text3 = text2 ?? "";
                 Log("Found configuration option: " + key + "," + text3);
                 // A repeated key replaces the earlier value, so the last occurrence on the command

@@ -183,7 +183,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
                         "System.Reflection.AssemblyFileVersionAttribute")
                     {
                         hasPluginAttribute = true;
-                        pluginName = customAttribute.ConstructorArguments[0].Value?.ToString();
+                        pluginVersion = customAttribute.ConstructorArguments[0].Value?.ToString();
                         foreach (var namedArgument in customAttribute.Properties)
                             if (namedArgument.Name == "Description")
                             {
@@ -194,7 +194,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
 
                     if (customAttribute.AttributeType.FullName !=
                         "System.Reflection.AssemblyTitleAttribute") continue;
-                    pluginVersion = customAttribute.ConstructorArguments[0].Value?.ToString();
+                    pluginName = customAttribute.ConstructorArguments[0].Value?.ToString();
                 }
 
                 // pluginName and pluginVersion may still be null here. Only the description gets a

@@ -24,7 +24,7 @@ public sealed class UpdateCheckPage : ProgressDialog
         Thread.Sleep(500);
 
         var configuredVersion = LauncherApp.ConfiguredVersion;
-        var serverVersion = LauncherApp.ServerVersion;
+        var serverVersion = LauncherApp.ConfiguredLauncherVersion;
 
         // A missing version only shows a message for two seconds; the version pair check below
         // still runs with the null values.

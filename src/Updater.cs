@@ -366,7 +366,7 @@ internal static class Updater
             return;
         }
 
-        Version targetVersion = LauncherApp.ServerVersion;
+        Version targetVersion = LauncherApp.ConfiguredLauncherVersion;
         string rphPath = Path.Combine(Environment.CurrentDirectory, "RAGEPluginHook.exe");
         string secondPath = Path.Combine(Environment.CurrentDirectory, "");
         string optionalPath = Path.Combine(Environment.CurrentDirectory, "");
@@ -389,7 +389,7 @@ internal static class Updater
                 return;
             }
 
-            targetVersion = LauncherApp.ServerVersion;
+            targetVersion = LauncherApp.ConfiguredLauncherVersion;
             if (ContainsVersionPair(currentVersion, targetVersion))
             {
                 return;

@@ -13,7 +13,7 @@ public class ArchiveTests
     }
 
     [Fact]
-    public void PackageWrittenByUnpackIsReadBackAndExtracted()
+    public void PackageWrittenByUnpackIsReadBackAndExtractedOverLongerFiles()
     {
         string folder = NewFolder();
         Directory.CreateDirectory(Path.Combine(folder, "sub"));
@@ -28,6 +28,8 @@ public class ArchiveTests
             Assert.Equal(new[] { "a.txt", Path.Combine("sub", "b.bin") }, Array.ConvertAll(archive.Entries, e => e.Name));
             Assert.Equal(new long[] { 5, 3 }, Array.ConvertAll(archive.Entries, e => e.Size));
             string target = Path.Combine(folder, "out");
+            Directory.CreateDirectory(target);
+            File.WriteAllText(Path.Combine(target, "a.txt"), "a longer file already there");
             archive.ExtractAll(target);
             Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "a.txt")));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(target, "sub", "b.bin")));
