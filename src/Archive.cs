@@ -66,8 +66,8 @@ internal sealed partial class Archive : IDisposable
         }
         Archive archive = new Archive(path, null);
         List<ArchiveEntry> list = new List<ArchiveEntry>();
-        // If the header is invalid the exception leaves this stream open, because the archive is
-        // never returned for disposal.
+        // If the header is invalid the stream is closed before the exception leaves, because the
+        // archive is never returned for disposal.
         FileStream stream = OpenFileStream(path, FileMode.Open, FileAccess.Read);
         archive.m_stream = stream;
         // leaveOpen is true so disposing the reader does not close the stream that the entries
@@ -90,6 +90,11 @@ internal sealed partial class Archive : IDisposable
                 long dataSize = ReadInt64(reader);
                 list.Add(new ArchiveEntry(archive, str, offset, dataSize));
             }
+        }
+        catch
+        {
+            DisposeReader(stream);
+            throw;
         }
         finally
         {
@@ -199,7 +204,9 @@ internal sealed partial class Archive : IDisposable
                     // entry's data.
                     long num4 = GetStreamPosition(stream);
                     SetStreamPosition(stream, position);
-                    FileStream stream2 = OpenFileStream(CombineInside(dir, str), FileMode.OpenOrCreate, FileAccess.Write);
+                    string target = CombineInside(dir, str);
+                    CreateDirectoryPath(Path.GetDirectoryName(target));
+                    FileStream stream2 = OpenFileStream(target, FileMode.Create, FileAccess.Write);
                     try
                     {
                         while (true)

@@ -61,7 +61,7 @@ internal sealed class ArchiveEntry
             throw new InvalidOperationException("The package stream is not open.");
         }
         string directory = Path.GetDirectoryName(path);
-        if (!Directory.Exists(directory))
+        if (directory != string.Empty && !Directory.Exists(directory))
         {
             Directory.CreateDirectory(directory);
         }

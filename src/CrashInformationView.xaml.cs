@@ -474,7 +474,7 @@ public sealed class ReportViewModel : DialogWindowBase
         }
         catch (Exception)
         {
-            crashReportText = Module.ds<string>(2994668770u);
+            reportText += Environment.NewLine + Module.ds<string>(2994668770u);
         }
 
         reportText = string.Concat(new string[] { Module.dr<string>(580814653u), LauncherApp.AssemblyVersionText, Environment.NewLine, Environment.NewLine, reportText });

@@ -154,7 +154,7 @@ public partial class DependencyCheckViewModel : DialogWindowBase
                 }
                 string missingText = null;
                 // Group lookup compares the upper-cased name, so the listed names must be
-                // upper-case to match; the case conversion uses the current culture.
+                // upper-case to match; the case conversion uses the invariant culture.
                 string upperName = ToUpperText(filePath);
                 if (firstGroup.Contains(upperName))
                 {
@@ -350,7 +350,7 @@ public partial class DependencyCheckViewModel : DialogWindowBase
 
     internal static string ToUpperText(string str)
     {
-        return str.ToUpper();
+        return str.ToUpperInvariant();
     }
 
     internal static string JoinThree(string str, string str2, string str3)

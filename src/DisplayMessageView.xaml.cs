@@ -12,7 +12,7 @@ public partial class DialogResources : ResourceDictionary
         var frameworkElement = button.Parent as FrameworkElement;
         while (frameworkElement.TemplatedParent == null)
         {
-            frameworkElement = button.Parent as FrameworkElement;
+            frameworkElement = frameworkElement.Parent as FrameworkElement;
         }
         ((Window)frameworkElement.TemplatedParent).Close();
     }
@@ -23,7 +23,7 @@ public partial class DialogResources : ResourceDictionary
         var frameworkElement = button.Parent as FrameworkElement;
         while (frameworkElement.TemplatedParent == null)
         {
-            frameworkElement = button.Parent as FrameworkElement;
+            frameworkElement = frameworkElement.Parent as FrameworkElement;
         }
         var window = (Window)frameworkElement.TemplatedParent;
         // Toggle: a maximised window goes back to normal, any other state becomes maximised.
@@ -36,7 +36,7 @@ public partial class DialogResources : ResourceDictionary
         var frameworkElement = button.Parent as FrameworkElement;
         while (frameworkElement.TemplatedParent == null)
         {
-            frameworkElement = button.Parent as FrameworkElement;
+            frameworkElement = frameworkElement.Parent as FrameworkElement;
         }
         var window = (Window)frameworkElement.TemplatedParent;
         // Toggle: a minimised window goes back to normal, any other state becomes minimised.

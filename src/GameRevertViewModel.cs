@@ -56,7 +56,7 @@ public sealed class GameRevertViewModel : ObservableBase
     public Version GameLauncherVersion
     {
         get { return _gameLauncherVersion;}
-        set { _gameLauncherVersion = value; RaisePropertyChanged(nameof(GameVersion)); RaisePropertyChanged(nameof(GameLauncherVersion)); }
+        set { _gameLauncherVersion = value; RaisePropertyChanged(nameof(GameLauncherVersion)); RaisePropertyChanged(nameof(GameLauncherVersionText)); }
     }
     /// <summary>
     /// Reverting is blocked while the updater is busy, and also when the selected pair already
@@ -111,7 +111,7 @@ public sealed class GameRevertViewModel : ObservableBase
     public bool IsReverting
     {
         get { return _isReverting; }
-        private set { _isReverting = value; RaisePropertyChanged(nameof(IsReverting)); RaisePropertyChanged(nameof(Status)); }
+        private set { _isReverting = value; RaisePropertyChanged(nameof(IsReverting)); RaisePropertyChanged(nameof(IsNotReverting)); }
     }
     public string Status
     {
@@ -138,7 +138,7 @@ public sealed class GameRevertViewModel : ObservableBase
     public ICommand RevertCommand
     {
         get { return _revertCanClick; }
-        private set { _revertCanClick = value; RaisePropertyChanged("Button_Click_Revert_Missing_Files"); }
+        private set { _revertCanClick = value; RaisePropertyChanged(nameof(RevertCommand)); }
     }
     /// <summary>
     /// Call after the configured versions change. The flags below read that configuration, so no

@@ -61,8 +61,9 @@ public sealed class JsonTokenizer
 		if (char.IsWhiteSpace(current))
 		{
 			// With skipWhitespace, blanks are consumed recursively and the next real token is
-			// returned; otherwise each blank is its own one-char token.
-			if (skipWhitespace)
+			// returned; otherwise, and for the last blank of the text, each blank is its own
+			// one-char token.
+			if (skipWhitespace && position + 1 < GetLength(buffer))
 			{
 				position++;
 				return ParseElement();
@@ -77,7 +78,7 @@ public sealed class JsonTokenizer
 			StringBuilder text = NewBuffer();
 			int consumed = 0;
 			int offset = 0;
-			while (offset < GetLength(buffer))
+			while (position + offset < GetLength(buffer))
 			{
 				int index = position + offset;
 				char c = CharAt(buffer, index);
@@ -92,14 +93,14 @@ public sealed class JsonTokenizer
 				{
 					char next = (index < GetLength(buffer) - 1) ? CharAt(buffer, index + 1) : '\0';
 					// A recognised escape keeps the letter itself, not a control character: \n
-					// becomes n, \" becomes a bare quote, and two characters are consumed.
+					// becomes n, \" becomes a bare quote. Any other escape is dropped. Two
+					// characters are consumed either way.
 					if (next == '\\' || next == '"' || next == 't' || next == 'r' || next == 'n')
 					{
 						AppendChar(text, next);
-						consumed++;
 					}
 					offset++;
-					consumed++;
+					consumed += 2;
 				}
 				else
 				{

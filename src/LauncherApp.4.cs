@@ -54,11 +54,11 @@ public partial class LauncherApp : Application
 		{
 			Dialog = dialog;
 			Pause(100);
-			dialog.Progress = 21.54985;
+			lock (dialog) dialog.Progress = 21.54985;
 			dialog.SubTitle = Module.dn<string>(3001887160u);
 			// Any nonzero classification of the working folder counts as installed.
 			IsInstalled = PeImageScanner.ClassifyAssemblyFolder(GetCurrentDirectory()) != 0;
-			dialog.Progress = 66.54985;
+			lock (dialog) dialog.Progress = 66.54985;
 			dialog.SubTitle = Module.dn<string>(899524896u);
 			string prefix = Module.ds<string>(1710833624u);
 			bool hostAllowed = LauncherApp.IsHostAllowed;
@@ -79,7 +79,7 @@ public partial class LauncherApp : Application
 					ExitLock(lockTarget);
 				}
 			}
-			dialog.Progress = 100.0;
+			lock (dialog) dialog.Progress = 100.0;
 			dialog.SubTitle = Module.dp<string>(3230354560u);
 			Pause(100);
 		}

@@ -79,7 +79,8 @@ public partial class LauncherApp : Application
             {
                 // Any ping failure, including a name lookup error, is caught below and reported as
                 // no connection.
-                return new Ping().Send("google.de").Status == IPStatus.Success;
+                using (var ping = new Ping())
+                    return ping.Send("google.de").Status == IPStatus.Success;
             }
             catch (Exception)
             {
@@ -321,26 +322,28 @@ public partial class LauncherApp : Application
         version = null;
         license = null;
         upObject = null;
-        var moduleAttributes = ModuleDefMD.Load(key).CustomAttributes;
         var result = false;
-        foreach (var customAttribute in moduleAttributes)
+        using (var module = ModuleDefMD.Load(key))
         {
-            if (!(customAttribute.AttributeType.FullName == "LegitInfoAttribute"))
+            foreach (var customAttribute in module.CustomAttributes)
             {
-                if (customAttribute.AttributeType.FullName == "VersionAttribute")
-                    version = customAttribute.ConstructorArguments[0].Value?.ToString();
-                continue;
+                if (!(customAttribute.AttributeType.FullName == "LegitInfoAttribute"))
+                {
+                    if (customAttribute.AttributeType.FullName == "VersionAttribute")
+                        version = customAttribute.ConstructorArguments[0].Value?.ToString();
+                    continue;
+                }
+
+                value = customAttribute.ConstructorArguments[0].Value?.ToString();
+                result = true;
+
+                // Only the UP_Object and License named properties are read; others are ignored.
+                foreach (var namedArgument in customAttribute.Properties)
+                    if (namedArgument.Name == "UP_Object")
+                        upObject = namedArgument.Argument.Value?.ToString();
+                    else if (namedArgument.Name == "License")
+                        license = namedArgument.Argument.Value?.ToString();
             }
-
-            value = customAttribute.ConstructorArguments[0].Value?.ToString();
-            result = true;
-
-            // Only the UP_Object and License named properties are read; others are ignored.
-            foreach (var namedArgument in customAttribute.Properties)
-                if (namedArgument.Name == "UP_Object")
-                    upObject = namedArgument.Argument.Value?.ToString();
-                else if (namedArgument.Name == "License")
-                    license = namedArgument.Argument.Value?.ToString();
         }
 
         return result;

@@ -128,7 +128,8 @@ public partial class MainWindow5 : Window
 
 	private void DragImage_PreviewMouseDown(object sender, MouseButtonEventArgs e)
 	{
-		DragMove();
+		if (e.LeftButton == MouseButtonState.Pressed)
+			DragMove();
 	}
 
 	private void InvokeAutoUpdate()

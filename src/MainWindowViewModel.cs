@@ -82,6 +82,9 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
                 var pluginTimeoutThresholdValue = settings.ReadValue(@"Plugins", @"PluginTimeout", @"10000");
                 _pluginTimeoutThreshold = Convert.ToInt32(pluginTimeoutThresholdValue);
 
+                var warnOnPluginLoadValue = settings.ReadValue(@"Plugins", @"WarnOnPluginLoad", @"False");
+                _warnOnPluginLoad = Convert.ToBoolean(warnOnPluginLoadValue);
+
                 var consoleKeyValue = settings.ReadValue(@"Console", @"ConsoleKey", @"F4");
                 _consoleKey = (Keys)Enum.Parse(typeof(Keys), consoleKeyValue);
 
@@ -177,25 +180,26 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
                 string pluginDescription = null;
                 // A plugin is listed only if its assembly carries the attribute tested below.
                 // Files without it are skipped silently.
-                foreach (var customAttribute in LoadModule(pluginFilePath).Assembly.CustomAttributes)
-                {
-                    if (customAttribute.AttributeType.FullName ==
-                        "System.Reflection.AssemblyFileVersionAttribute")
+                using (var module = LoadModule(pluginFilePath))
+                    foreach (var customAttribute in module.Assembly.CustomAttributes)
                     {
-                        hasPluginAttribute = true;
-                        pluginVersion = customAttribute.ConstructorArguments[0].Value?.ToString();
-                        foreach (var namedArgument in customAttribute.Properties)
-                            if (namedArgument.Name == "Description")
-                            {
-                                pluginDescription = namedArgument.Argument.Value?.ToString();
-                                break;
-                            }
-                    }
+                        if (customAttribute.AttributeType.FullName ==
+                            "System.Reflection.AssemblyFileVersionAttribute")
+                        {
+                            hasPluginAttribute = true;
+                            pluginVersion = customAttribute.ConstructorArguments[0].Value?.ToString();
+                            foreach (var namedArgument in customAttribute.Properties)
+                                if (namedArgument.Name == "Description")
+                                {
+                                    pluginDescription = namedArgument.Argument.Value?.ToString();
+                                    break;
+                                }
+                        }
 
-                    if (customAttribute.AttributeType.FullName !=
-                        "System.Reflection.AssemblyTitleAttribute") continue;
-                    pluginName = customAttribute.ConstructorArguments[0].Value?.ToString();
-                }
+                        if (customAttribute.AttributeType.FullName !=
+                            "System.Reflection.AssemblyTitleAttribute") continue;
+                        pluginName = customAttribute.ConstructorArguments[0].Value?.ToString();
+                    }
 
                 // pluginName and pluginVersion may still be null here. Only the description gets a
                 // fallback.
@@ -918,9 +922,10 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
     }
 
     /// <summary>
-    /// The check runs on its own thread. The placeholder text stays until it finishes.
+    /// The check runs on its own thread, which is returned so that a caller can wait for it. The
+    /// placeholder text stays until it finishes.
     /// </summary>
-    private void initGameVersion()
+    private Thread initGameVersion()
     {
         GameVersion = @"»» PLEASE WAIT!";
         IsCheckingGameVersion = true;
@@ -930,6 +935,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
             Name = @"Get game EXE version through ownership of file."
         };
         th.Start();
+        return th;
     }
 
     /// <summary>
@@ -988,6 +994,7 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
         MachineSignature.GetMachineSignatureHash();
         settings.WriteValue(@"Console", @"DeveloperMode", _enableDeveloperMode.ToString());
         settings.WriteValue(@"Plugins", @"PluginTimeout", _pluginTimeoutThreshold.ToString());
+        settings.WriteValue(@"Plugins", @"WarnOnPluginLoad", _warnOnPluginLoad.ToString());
         settings.WriteValue(@"Console", @"ConsoleKey", _consoleKey.ToString());
         settings.WriteValue(@"Console", @"ExtraCommandLineArguments", _consoleRenderingMethod.ToString());
         settings.WriteValue(@"Hook", @"DisableSplashSound", _disableSplashSound.ToString());
@@ -1025,9 +1032,14 @@ public sealed partial class MainWindowViewModel : DialogWindowBase
                     gameReverter.RefreshVersionState();
 
         initializeGameReverters();
-        initGameVersion();
-        // After a revert, an unsupported version leaves the dialog in close-only mode.
-        CanCloseOnly = !IsGameVersionSupported;
+        var check = initGameVersion();
+        // After a revert, an unsupported version leaves the dialog in close-only mode, once the
+        // new check has finished.
+        new Thread(() =>
+        {
+            check.Join();
+            CanCloseOnly = !IsGameVersionSupported;
+        }).Start();
         RaisePropertyChanged(nameof(GameVersion));
         RaisePropertyChanged(nameof(GameBackupSizeText));
     }

@@ -74,7 +74,7 @@ public static class PeImageScanner
                 if (_rpfDlLs.Contains(fileName, IgnoreCaseComparer()))
                     return ImageKind.KnownExecutable;
 
-                string[] sectionNames = GetSectionNames(file);
+                string[] sectionNames = GetSectionNames(file) ?? new string[0];
                 for (int j = 0; j < sectionNames.Length; j++)
                 {
                     if (_mod_folders.Contains(sectionNames[j], InvariantComparer()))

@@ -49,8 +49,13 @@ internal static class ShellIntegration
 	/// </summary>
 	internal static int ReadPageCount()
 	{
-		string path = ShellIntegration.CombinePath(ShellIntegration
-			.GetInstallPath(), Module.dr<string>(1444669189u));
+		string installPath = ShellIntegration.GetInstallPath();
+		if (installPath == null)
+		{
+			return 0;
+		}
+
+		string path = ShellIntegration.CombinePath(installPath, Module.dr<string>(1444669189u));
 
 		if (!ShellIntegration.FileExists(path))
 		{
@@ -117,9 +122,12 @@ internal static class ShellIntegration
 		string result = null;
 		try
 		{
-			result = ShellIntegration.GetFullPathOf((string) ShellIntegration.GetRegistryValue(ShellIntegration.OpenSubKey(Registry.CurrentUser, Module
-					.dn<string>(1958601816u)),
-				Module.dq<string>(2429796170u)));
+			using (RegistryKey key = ShellIntegration.OpenSubKey(Registry.CurrentUser, Module
+				       .dn<string>(1958601816u)))
+			{
+				result = ShellIntegration.GetFullPathOf((string) ShellIntegration.GetRegistryValue(key,
+					Module.dq<string>(2429796170u)));
+			}
 		}
 		catch (Exception)
 		{
@@ -148,7 +156,7 @@ internal static class ShellIntegration
 
 		if (hasHandler)
 		{
-			ShellIntegration.StartProcess(fileName);
+			ShellIntegration.StartProcess(fileName)?.Dispose();
 			return;
 		}
 
@@ -164,6 +172,7 @@ internal static class ShellIntegration
 				Module
 					.ds<string>(2619776853u)));
 		ShellIntegration.StartProcessInstance(process);
+		ShellIntegration.DisposeResource(process);
 	}
 
 	internal static NotImplementedException NewNotImplemented(string message)

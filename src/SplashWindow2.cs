@@ -45,9 +45,16 @@ public partial class SplashWindow2 : Window
 		if (FileExists(text))
 		{
 			IniFile iniFile = new IniFile(text);
-			// Convert.ToBoolean accepts only "True" or "False" in any case; any other text throws
-			// here, and the sound is then skipped.
-			flag = ToBool(iniFile.ReadValue(Module.ds<string>(2385461604u), Module.dp<string>(260852069u), Module.ds<string>(2649994140u)));
+			// Convert.ToBoolean accepts only "True" or "False" in any case; for any other text the
+			// sound is skipped.
+			try
+			{
+				flag = ToBool(iniFile.ReadValue(Module.ds<string>(2385461604u), Module.dp<string>(260852069u), Module.ds<string>(2649994140u)));
+			}
+			catch (FormatException)
+			{
+				flag = true;
+			}
 		}
 		if (flag)
 		{

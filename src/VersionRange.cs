@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 /// <summary>
 /// Represents a version range.
@@ -49,7 +50,7 @@ public struct VersionRange : IComparable<VersionRange>
 
     internal static int CompareVersions(Version left, Version right)
     {
-        return left.CompareTo(right);
+        return Comparer<Version>.Default.Compare(left, right);
     }
 
     internal static string FormatWith(string format, object first, object second)

@@ -37,6 +37,26 @@ public class ArchiveTests
     }
 
     [Fact]
+    public void StreamingExtractionCreatesSubfoldersAndReplacesLongerFiles()
+    {
+        string folder = NewFolder();
+        Directory.CreateDirectory(Path.Combine(folder, "sub"));
+        File.WriteAllText(Path.Combine(folder, "a.txt"), "hello");
+        File.WriteAllText(Path.Combine(folder, "sub", "b.txt"), "bye");
+        string package = Path.Combine(NewFolder(), "p.pak");
+        Archive.Unpack(package, folder, new[] { Path.Combine(folder, "a.txt"), Path.Combine(folder, "sub", "b.txt") });
+        string target = NewFolder();
+        File.WriteAllText(Path.Combine(target, "a.txt"), "a longer file already there");
+
+#pragma warning disable 612
+        Archive.ExtractFile(package, target);
+#pragma warning restore 612
+
+        Assert.Equal("hello", File.ReadAllText(Path.Combine(target, "a.txt")));
+        Assert.Equal("bye", File.ReadAllText(Path.Combine(target, "sub", "b.txt")));
+    }
+
+    [Fact]
     public void UnpackWithoutFolderNamesEntriesByFileAndWithoutFilesWritesAnEmptyPackage()
     {
         string folder = NewFolder();

@@ -18,6 +18,18 @@ public class JsonTokenizerTests
     }
 
     [Fact]
+    public void AnUnknownEscapeCountsBothOfItsCharacters()
+    {
+        Assert.Equal(new[] { "\"ab\"", "}" }, ReadAll(new JsonTokenizer("\"a\\xb\" }", true), 2));
+    }
+
+    [Fact]
+    public void SkippingStopsAtTheLastBlankOfTheText()
+    {
+        Assert.Equal(new[] { "}", "\n" }, ReadAll(new JsonTokenizer("} \n", true), 2));
+    }
+
+    [Fact]
     public void WithoutSkippingEachBlankIsItsOwnToken()
     {
         JsonTokenizer tokenizer = new JsonTokenizer("{ \"a\"\t}", false);

@@ -43,6 +43,17 @@ public sealed class UpdaterTests : IDisposable
     }
 
     [Fact]
+    public void PairsOrderByTheirFirstVersionWithAnOpenOneFirst()
+    {
+        VersionRange open = VersionRange.Empty;
+        VersionRange first = new VersionRange(new Version(1, 0), new Version(3, 0));
+
+        Assert.True(open.CompareTo(first) < 0);
+        Assert.True(first.CompareTo(open) > 0);
+        Assert.Equal(0, open.CompareTo(VersionRange.Empty));
+    }
+
+    [Fact]
     public void WithoutACacheThereAreNoVersionPairs()
     {
         Assert.Empty(Updater.GetVersionPairs());
