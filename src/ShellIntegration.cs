@@ -27,19 +27,13 @@ internal static class ShellIntegration
 	}
 
 	/// <summary>
-	/// Returns null rather than a path when the file is absent, so callers of LoadConfigFile and
-	/// SaveConfigFile receive a null path.
+	/// Returns the path whether or not the file exists yet, so SaveConfigFile can create it.
 	/// </summary>
 	internal static string BuildFilePath(int index)
 	{
 		string path = ShellIntegration.Concat3(Module
 			.dn<string>(3685365337u),
 			index.ToString(), Module.dn<string>(2063472255u));
-		if (!ShellIntegration.FileExists(path))
-		{
-			return null;
-		}
-
 		return path;
 	}
 
